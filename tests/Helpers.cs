@@ -26,12 +26,14 @@ static class Repo
 
     public static string Temp() => Directory.CreateTempSubdirectory("game-test").FullName;
 
-    /// <summary>A word of the shipped language table.</summary>
-    public static string Word(string key)
+    /// <summary>The shipped language table is set up once, for Word and for the in-process tests.</summary>
+    static Repo()
     {
         LanguageManager.SetUp(File.ReadAllText(Path("src/Assets/StreamingAssets/xml/zh.assetbundle")).Split('\n', 2)[1]);
-        return LanguageManager.GetWord(key);
     }
+
+    /// <summary>A word of the shipped language table.</summary>
+    public static string Word(string key) => LanguageManager.GetWord(key);
 
     public static int FreePort()
     {
