@@ -25,7 +25,7 @@ public class NewClientTests
     }
 
     [Fact]
-    public void WithAnApkNameTheButtonDownloadsItThenOffersInstall()
+    public void WithAnApkNameTheButtonDownloadsItThenInstallOpensTheDownloadedApk()
     {
         using Cdn cdn = new Cdn();
         byte[] apk = new byte[200 * 1024];
@@ -36,6 +36,8 @@ public class NewClientTests
         Assert.True(player.WaitFor("[label] " + Word("UpdateView.Install")));
         Assert.Contains("[tips] " + Word("UpdateView.IsInstallingNewClient"), player.Output);
         Assert.Equal(apk, File.ReadAllBytes(persistent + "/game.apk"));
+        player.Click();
+        Assert.True(player.WaitFor("OpenURL: file://" + persistent + "/game.apk"));
     }
 
     [Fact]

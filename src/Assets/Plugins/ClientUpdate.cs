@@ -31,6 +31,7 @@ namespace Assets.Plugins
         private static string _openURL;
         private static string _serverApkName;
         private static string _apkVersion;
+        private static bool _apkDownloaded;
 
         private static bool isVersionTest;
         private static readonly Dictionary<string, AssetFileDes> currentAssetFiles = new Dictionary<string, AssetFileDes>();
@@ -767,6 +768,10 @@ namespace Assets.Plugins
                 {
                     Application.OpenURL(OpenURL);
                 }
+                else if (_apkDownloaded)
+                {
+                    Application.OpenURL("file://" + _localApkPath);
+                }
                 else
                 {
                     AppStart.Instance.StartCoroutine(DownLoadApk());
@@ -971,6 +976,7 @@ namespace Assets.Plugins
         private static void OnUpdateApkFinish()
         {
             Debug.Log("_localApkPath:" + _localApkPath);
+            _apkDownloaded = true;
             isUpdate = false;
         }
 
