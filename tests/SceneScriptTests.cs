@@ -93,6 +93,27 @@ public class SceneScriptTests : IDisposable
     }
 
     [Fact]
+    public void OffTheWindowsEditorShotsStartNoFileBrowserAndKeepTheirPath()
+    {
+        Environment.SetEnvironmentVariable("PATH", Environment.GetEnvironmentVariable("PATH").Replace(Path("stubs/browser") + ":", ""));
+        Application.persistentDataPath = Temp();
+        Application.platform = RuntimePlatform.Android;
+        Shot("map03");
+        Input.keysDown.Add(KeyCode.F1);
+        Host.Frame();
+        Assert.True(File.Exists(Application.persistentDataPath + "/map03.png"));
+        Assert.Contains(">map03<", log.ToString());
+        Application.platform = RuntimePlatform.LinuxPlayer;
+        for (int i = 0; i < 2; i++)
+        {
+            Input.keysDown.Add(KeyCode.F1);
+            Host.Frame();
+        }
+        Assert.True(File.Exists("/map03.png"));
+        File.Delete("/map03.png");
+    }
+
+    [Fact]
     public void TheAreaBlocksItsRectangleEdgesIncludedAndDrawsTheSameOutline()
     {
         GameObject go = Make("area");

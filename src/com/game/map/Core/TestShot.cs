@@ -111,6 +111,10 @@ namespace com.game.map.Core
                 _imgPath = UnityEngine.Application.persistentDataPath;
                 //设备上的
             }
+            else
+            {
+                _imgPath = string.Empty;
+            }
 
             // The file is named after the scene, so a new capture of the same scene replaces the
             // earlier image.
@@ -123,6 +127,8 @@ namespace com.game.map.Core
 
         void OpenDirectoryPath()
         {
+            if (Application.platform != RuntimePlatform.WindowsEditor)
+                return;
             string dir = UnityEngine.Application.dataPath + "/Configs/Shot/";
             Process.Start("explorer.exe", dir.Replace(@"/", @"\"));
         }
