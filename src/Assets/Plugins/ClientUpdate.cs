@@ -322,14 +322,15 @@ namespace Assets.Plugins
             //打开界面
             IOSSdk.Log("openView 打开加载界面");
 
-            GameObject viewTreeGo = gameObject.transform.Find("UIRoot/viewtree").gameObject;
+            Transform viewTree = gameObject.transform.Find("UIRoot/viewtree");
+            GameObject viewTreeGo = (viewTree != null) ? viewTree.gameObject : null;
             if (viewTreeGo == null)
             {
                 IOSSdk.Log("Get UIRoot/viewtree == null");
             }
             GameObject ass = updateView.assetBundle.LoadAsset("updateview") as GameObject;
             view.openView(ass);
-            view.obj.transform.parent = viewTreeGo.transform;
+            view.obj.transform.parent = (viewTreeGo != null) ? viewTreeGo.transform : null;
             view.obj.transform.localPosition = new Vector3(0, 0, 0);
             view.obj.transform.localRotation = Quaternion.identity;
             view.obj.transform.localScale = Vector3.one;
@@ -657,7 +658,7 @@ namespace Assets.Plugins
         public static string GetLocalAssetBundlePath(string assetsName)
         {
             string assetsNameLower = string.Empty;
-            if (System.IO.File.Exists(Application.persistentDataPath + @"/" + assetsName))
+            if (System.IO.File.Exists(Application.persistentDataPath + @"/" + assetsName.ToLower()))
             {
                 assetsNameLower = persistentDataPath + assetsName.ToLower();
             }
