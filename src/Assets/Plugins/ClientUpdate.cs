@@ -330,7 +330,7 @@ namespace Assets.Plugins
             }
             GameObject ass = updateView.assetBundle.LoadAsset("updateview") as GameObject;
             view.openView(ass);
-            view.obj.transform.parent = (viewTreeGo != null) ? viewTreeGo.transform : null;
+            view.obj.transform.parent = viewTree;
             view.obj.transform.localPosition = new Vector3(0, 0, 0);
             view.obj.transform.localRotation = Quaternion.identity;
             view.obj.transform.localScale = Vector3.one;
