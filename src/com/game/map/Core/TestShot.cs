@@ -54,7 +54,7 @@ namespace com.game.map.Core
             if (current.isKey && current.rawType == EventType.KeyDown)
             {
                 // 截屏保存
-                if (current.keyCode == (KeyCode.F1))
+                if (current.keyCode == KeyCode.F1)
                 {
                     ShotImg();
                     SaveData();
@@ -84,15 +84,15 @@ namespace com.game.map.Core
             //中心点
             var mid = _camera.ScreenToWorldPoint(new Vector3(Screen.width / 2f, Screen.height / 2f, 1f));
             //左下角
-            var topLeft = _camera.ScreenToWorldPoint(new Vector3(0, 0, 1f));
+            var bottomLeft = _camera.ScreenToWorldPoint(new Vector3(0, 0, 1f));
             //右上角
-            var bottomRight = _camera.ScreenToWorldPoint(new Vector3(Screen.width, Screen.height, 1f));
+            var topRight = _camera.ScreenToWorldPoint(new Vector3(Screen.width, Screen.height, 1f));
 
             UnityEngine.Debug.Log(string.Format("<color=#00ff00>[当前场景名字]  </color><color=#F6C005>{0}</color>", _currentSceneName));
             UnityEngine.Debug.Log(string.Format("<color=#00ff00>[当前相机size]  </color><color=#F6C005>{0}</color>", _camera.orthographicSize));
             UnityEngine.Debug.Log(string.Format("<color=#00ff00>[中心点坐标]  </color><color=#F6C005>{0}</color>", mid));
-            UnityEngine.Debug.Log(string.Format("<color=#00ff00>[左下角]  </color><color=#F6C005>{0}</color>", topLeft));
-            UnityEngine.Debug.Log(string.Format("<color=#00ff00>[右上角]  </color><color=#F6C005>{0}</color>", bottomRight));
+            UnityEngine.Debug.Log(string.Format("<color=#00ff00>[左下角]  </color><color=#F6C005>{0}</color>", bottomLeft));
+            UnityEngine.Debug.Log(string.Format("<color=#00ff00>[右上角]  </color><color=#F6C005>{0}</color>", topRight));
             UnityEngine.Debug.Log(string.Format("<color=#00ff00>[屏幕尺寸]  </color><color=#F6C005>高：{0},宽：{1}</color>", Screen.height, Screen.width));
 
         }
