@@ -47,11 +47,11 @@ namespace Assets.Plugins
                 //正式版切换出增加平台选择
                 if (AppStart.RunMode == SdkRunMode.RunModeKr)
                 {
-                    hall = "unitePlatform";
+                    hall = GameUrlConst.KoreaPlatformUnite;
                 }
                 else if (AppStart.RunMode == SdkRunMode.RunModeKakao)
                 {
-                    hall = "kakaoPlatform";
+                    hall = GameUrlConst.KoreaPlatformKakao;
                 }
 
                 if (Application.platform == RuntimePlatform.Android)
@@ -285,7 +285,7 @@ namespace Assets.Plugins
                 commonAsset.Dispose();
                 yield break;
             }
-            AssetBundle commom = commonAsset.assetBundle;
+            AssetBundle common = commonAsset.assetBundle;
 
             //获取本地语言文件
             string languagePath = GetLocalAssetBundlePath(language);
@@ -328,8 +328,8 @@ namespace Assets.Plugins
             {
                 IOSSdk.Log("Get UIRoot/viewtree == null");
             }
-            GameObject ass = updateView.assetBundle.LoadAsset("updateview") as GameObject;
-            view.openView(ass);
+            GameObject viewPrefab = updateView.assetBundle.LoadAsset("updateview") as GameObject;
+            view.openView(viewPrefab);
             view.obj.transform.parent = viewTree;
             view.obj.transform.localPosition = new Vector3(0, 0, 0);
             view.obj.transform.localRotation = Quaternion.identity;
@@ -657,16 +657,16 @@ namespace Assets.Plugins
 
         public static string GetLocalAssetBundlePath(string assetsName)
         {
-            string assetsNameLower = string.Empty;
+            string assetBundlePath;
             if (System.IO.File.Exists(Application.persistentDataPath + @"/" + assetsName.ToLower()))
             {
-                assetsNameLower = persistentDataPath + assetsName.ToLower();
+                assetBundlePath = persistentDataPath + assetsName.ToLower();
             }
             else
             {
-                assetsNameLower = dataPathURL + assetsName.ToLower();
+                assetBundlePath = dataPathURL + assetsName.ToLower();
             }
-            return assetsNameLower;
+            return assetBundlePath;
         }
 
         private static string[] GetVersionString(string str)
