@@ -20,7 +20,7 @@ public   class UpdateView  {
 
     public UILabel sizeLabel;
 
-    private UILabel size;
+    private UILabel assetSizeLabel;
 
     public string VersionStr{get;set;}
 
@@ -28,7 +28,7 @@ public   class UpdateView  {
 
     private int curBytes = 0;
     //当前已经下载过的字节(之前的文件累加起来的)
-    private int dowlodSize = 0;
+    private int downloadedBytes = 0;
     //总的下载进度用组里面的总字节数量控制
     private float totalSize;
 
@@ -71,7 +71,7 @@ public   class UpdateView  {
     public void openView(GameObject view){
 		// The prefab stays inactive while its children are looked up and hidden. Every path below
 		// must match the prefab hierarchy, or the lookup throws on a null object.
-		obj= UnityEngine.Object.Instantiate(view)as GameObject;
+		obj= UnityEngine.Object.Instantiate(view);
         obj.SetActive(false);
 
         slider = obj.transform.Find("center/offset/Bottom/loading/slider").gameObject.GetComponent<UISlider>();
@@ -95,8 +95,8 @@ public   class UpdateView  {
 		_versionInfo = obj.transform.Find("center/offset/Bottom/LoadingInfo/VersionInfo").gameObject.GetComponent<UILabel>();
 		_versionInfo.gameObject.SetActive(false);
 		
-		size = obj.transform.Find("center/offset/Bottom/LoadingInfo/asset_size").gameObject.GetComponent<UILabel>();
-		size.gameObject.SetActive(false);
+		assetSizeLabel = obj.transform.Find("center/offset/Bottom/LoadingInfo/asset_size").gameObject.GetComponent<UILabel>();
+		assetSizeLabel.gameObject.SetActive(false);
 		
 		labCopyRight = obj.transform.Find("center/offset/copyright").gameObject.GetComponent<UILabel>();
 		labTips = obj.transform.Find("center/offset/tip").gameObject.GetComponent<UILabel>();
@@ -116,8 +116,8 @@ public   class UpdateView  {
 		_logo1 = obj.transform.FindChild("center/offset/logo").GetComponent<UITexture>();
 		_logo2 = obj.transform.FindChild("center/offset/logo2").GetComponent<UITexture>();
         labTips.text = LanguageManager.GetWord("UpdateView.GameTips");
-        PackageContent pageCOntent = AppStart.GetPackageContent;
-        switch (pageCOntent)
+        PackageContent packageContent = AppStart.GetPackageContent;
+        switch (packageContent)
         {
             case PackageContent.FULL:
                 NGUITools.SetActive(_logo1, true);
@@ -161,7 +161,7 @@ public   class UpdateView  {
 			obj = null;
             labelLoading = null;
             slider = null;
-            size = null;
+            assetSizeLabel = null;
             _versionInfo = null;
             instance = null;
 		}
@@ -180,8 +180,8 @@ public   class UpdateView  {
 	}
 	//设置当前下载文件的大小
 	public void setSize(int bytes){
-        size.text = LanguageManager.GetWord("UpdateView.DataSize") + getBytesDes(bytes);
-		NGUITools.SetActive(size,true);
+        assetSizeLabel.text = LanguageManager.GetWord("UpdateView.DataSize") + getBytesDes(bytes);
+		NGUITools.SetActive(assetSizeLabel,true);
         
 		slider.value =0;
         slider.gameObject.SetActive(true);
@@ -189,9 +189,9 @@ public   class UpdateView  {
 		// setSize must run first.
 		totalSize = bytes;
 		labelLoading.gameObject.SetActive(true);
-        labelLoading.text = string.Format("{0}{1}/{2}", LanguageManager.GetWord("UpdateView.DownloadSize"), getBytesDes(dowlodSize), getBytesDes(bytes));
+        labelLoading.text = string.Format("{0}{1}/{2}", LanguageManager.GetWord("UpdateView.DownloadSize"), getBytesDes(downloadedBytes), getBytesDes(bytes));
         sizeLabel.gameObject.SetActive(false);
-        sizeLabel.text = LanguageManager.GetWord("UpdateView.DownloadSize") + getBytesDes(dowlodSize);
+        sizeLabel.text = LanguageManager.GetWord("UpdateView.DownloadSize") + getBytesDes(downloadedBytes);
         percentLabel.gameObject.SetActive(true);
         percentLabel.text = "0.00%";
 	}
@@ -200,11 +200,11 @@ public   class UpdateView  {
     {
         if (obj != null && curWWW != null)
         {
-            int tempNowSize = dowlodSize;
+            int tempNowSize = downloadedBytes;
             // Adds the finished files' bytes to the part of the current file done so far. For
             // example, 3000 finished plus 2000 at progress 0.5 gives 4000.
             tempNowSize += (int)(curWWW.progress * curBytes); 
-            float percent = (float)tempNowSize / totalSize;
+            float percent = tempNowSize / totalSize;
             // Truncates, not rounds, to two decimals. 0.123456 becomes 12.34.
             percent = (int)(percent * 10000) / 100.0f;
             slider.value = percent / 100;
@@ -221,7 +221,7 @@ public   class UpdateView  {
     public void SetInitDownLoad(int downloadedSize, int totalDownloadSize)
     {
         // Rounds to a whole percent. 1 of 3 bytes shows 33%.
-        float percent = Mathf.Round((float)downloadedSize / (float)totalDownloadSize * 100);
+        float percent = Mathf.Round((float)downloadedSize / totalDownloadSize * 100);
         percentLabel.text = percent + "%";
         slider.value = percent / 100;
         sizeLabel.text = LanguageManager.GetWord("UpdateView.DownloadSize") + getBytesDes(downloadedSize);
@@ -234,7 +234,7 @@ public   class UpdateView  {
         // by zero.
         if (threadDownload.totalSize > 0)
         {
-            float percent = Mathf.Round((float)threadDownload.downloadSize / (float)threadDownload.totalSize * 100);
+            float percent = Mathf.Round((float)threadDownload.downloadSize / threadDownload.totalSize * 100);
             percentLabel.text = percent + "%";
             slider.value = percent / 100;
             sizeLabel.text = LanguageManager.GetWord("UpdateView.DownloadSize") + getBytesDes((int)threadDownload.downloadSize);
@@ -256,7 +256,7 @@ public   class UpdateView  {
     {
         // The previous file's size is added to the finished total only when the next file starts.
         // The first call adds the initial 0.
-        dowlodSize += curBytes;
+        downloadedBytes += curBytes;
         curWWW = www;
         curBytes = bytes;
         UpdateDownLoadSize();
@@ -267,19 +267,18 @@ public   class UpdateView  {
     /// <param name="bytes"></param>
     /// <returns></returns>
     private string getBytesDes(int bytes){
-            string str = string.Empty;
             if (bytes < 1024)
             {
-                return str + bytes + "B";
+                return bytes + "B";
             }
             // KB values use integer division, so 1536 bytes shows as 1KB.
             if (bytes / 1024 < 1024)
             {
-                return str + bytes / 1024 + "KB";
+                return bytes / 1024 + "KB";
             }
             float num = (float)bytes / 1024.0f / 1024.0f;
             // MB values are truncated to two decimals. 1572864 bytes shows as 1.5MB.
-            return str + ((int)(num * 100) / 100.0f) + "MB";
+            return ((int)(num * 100) / 100.0f) + "MB";
     }
 
     /// <summary>
