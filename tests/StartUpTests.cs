@@ -2,7 +2,7 @@ using System.IO;
 using Xunit;
 using static Repo;
 
-/// <summary>The start-up job, run as a player runs it: the Player host against the CDN stand-in.</summary>
+/// <summary>The start-up and the server check, run as a player runs them: the Player host against the CDN stand-in.</summary>
 public class StartUpTests
 {
     [Fact]
