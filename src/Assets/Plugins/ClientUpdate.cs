@@ -323,8 +323,7 @@ namespace Assets.Plugins
             IOSSdk.Log("openView 打开加载界面");
 
             Transform viewTree = gameObject.transform.Find("UIRoot/viewtree");
-            GameObject viewTreeGo = (viewTree != null) ? viewTree.gameObject : null;
-            if (viewTreeGo == null)
+            if (viewTree == null)
             {
                 IOSSdk.Log("Get UIRoot/viewtree == null");
             }
