@@ -656,14 +656,15 @@ namespace Assets.Plugins
 
         public static string GetLocalAssetBundlePath(string assetsName)
         {
+            string assetsNameLower = assetsName.ToLower();
             string assetBundlePath;
-            if (System.IO.File.Exists(Application.persistentDataPath + @"/" + assetsName.ToLower()))
+            if (System.IO.File.Exists(Application.persistentDataPath + @"/" + assetsNameLower))
             {
-                assetBundlePath = persistentDataPath + assetsName.ToLower();
+                assetBundlePath = persistentDataPath + assetsNameLower;
             }
             else
             {
-                assetBundlePath = dataPathURL + assetsName.ToLower();
+                assetBundlePath = dataPathURL + assetsNameLower;
             }
             return assetBundlePath;
         }
